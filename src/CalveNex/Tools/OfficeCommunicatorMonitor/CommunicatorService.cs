@@ -26,6 +26,29 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
         public event ContactStatusChangedEventHandler ContactStatusChanged;
 
         #region Constructor-Destructor
+        public CommunicatorService()
+        {
+            _communicator = new Messenger();
+            _resolver = _communicator as IMessengerContactResolution;
+            _status = (CommunicatorStatus)_communicator.MyStatus;
+            _communicator.OnMyStatusChange += new DMessengerEvents_OnMyStatusChangeEventHandler(OnMyStatusChange);
+            _communicator.OnContactStatusChange += new DMessengerEvents_OnContactStatusChangeEventHandler(OnContactStatusChange);
+        }
+
+        public void Dispose()
+        {
+            _communicator.OnMyStatusChange -= new DMessengerEvents_OnMyStatusChangeEventHandler(OnMyStatusChange);
+            _communicator.OnContactStatusChange -= new DMessengerEvents_OnContactStatusChangeEventHandler(OnContactStatusChange);
+
+            try
+            { Marshal.ReleaseComObject(_communicator); }
+            catch { }
+
+            _communicator = null;
+            _resolver = null;
+            GC.SuppressFinalize(this);
+        }
+
         /// <summary>
         /// The finalizer only calls Dispose while a communicator instance is still held.
         /// </summary>
@@ -274,7 +297,7 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
             }
         }
 
-        private void ResolveContact(string dropString, out string sipUri, out string displayName)
+        public void ResolveContact(string dropString, out string sipUri, out string displayName)
         {
             try
             {
