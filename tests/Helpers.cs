@@ -25,7 +25,7 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor.Tests
             "carol@contoso.com|carol.white@contoso.com|White, Carol|BUSY|Friends\n" +
             "frank@contoso.com|frank.black@contoso.com|Frank Black|UNKNOWN|Friends\n";
 
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+        private const BindingFlags Members = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 
         private static string RosterFile
         {
@@ -71,12 +71,12 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor.Tests
 
         public static T Get<T>(object target, string field)
         {
-            return (T)target.GetType().GetField(field, Private).GetValue(target);
+            return (T)target.GetType().GetField(field, Members).GetValue(target);
         }
 
         public static object Call(object target, string method, params object[] args)
         {
-            return target.GetType().GetMethods(Private).First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(target, args);
+            return target.GetType().GetMethods(Members).First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(target, args);
         }
 
         /// <summary>

@@ -40,6 +40,7 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
             _communicator.OnMyStatusChange -= new DMessengerEvents_OnMyStatusChangeEventHandler(OnMyStatusChange);
             _communicator.OnContactStatusChange -= new DMessengerEvents_OnContactStatusChangeEventHandler(OnContactStatusChange);
 
+            // A stand-in is no COM object, and releasing it throws.
             try
             { Marshal.ReleaseComObject(_communicator); }
             catch { }
