@@ -60,8 +60,8 @@ namespace CommunicatorAPI
                 string[] fields = lines[0].Split('|');
                 fields[3] = value.ToString().Substring(_PREFIX.Length);
                 lines[0] = string.Join("|", fields);
-                File.WriteAllLines(_file, lines);
-                _text = File.ReadAllText(_file);
+                _text = string.Concat(lines.Select(l => l + Environment.NewLine));
+                File.WriteAllText(_file, _text);
             }
         }
 
