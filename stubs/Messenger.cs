@@ -2,8 +2,10 @@
 // holds only the members CommunicatorService calls. Its roster is contacts.txt beside the program,
 // one contact a line: sign-in name|e-mail address|display name|status|group, the status a MISTATUS
 // name without its prefix. The first line is the signed-in user, the others are MyContacts.
-// Setting MyStatus writes the first line's status; about once a second the file is read again and
-// every status changed there is raised as the client's event, on the thread that created it.
+// Setting MyStatus writes the first line's status, and refuses UNKNOWN and the LOCAL_ connection
+// states as the client does; about once a second the file is read again and every status changed
+// there is raised as the client's event, on the thread that created it. As from the client, a
+// handler's failure goes no further.
 namespace CommunicatorAPI
 {
     using System;
@@ -55,6 +57,9 @@ namespace CommunicatorAPI
             get { return _roster[0].Status; }
             set
             {
+                if (value == MISTATUS.MISTATUS_UNKNOWN || value >= MISTATUS.MISTATUS_LOCAL_FINDING_SERVER)
+                    throw new ArgumentException("The status cannot be set.", "value");
+
                 _roster[0].Status = value;
                 string[] lines = File.ReadAllLines(_file);
                 string[] fields = lines[0].Split('|');
@@ -127,13 +132,17 @@ namespace CommunicatorAPI
 
                 contact.Status = status;
 
-                if (contact == _roster[0])
+                try
                 {
-                    if (OnMyStatusChange != null)
-                        OnMyStatusChange(0, status);
+                    if (contact == _roster[0])
+                    {
+                        if (OnMyStatusChange != null)
+                            OnMyStatusChange(0, status);
+                    }
+                    else if (OnContactStatusChange != null)
+                        OnContactStatusChange(contact, status);
                 }
-                else if (OnContactStatusChange != null)
-                    OnContactStatusChange(contact, status);
+                catch (Exception) { }
             }
         }
 

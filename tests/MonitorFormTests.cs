@@ -96,6 +96,10 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor.Tests
             Control<CheckBox>("cbxWhenIdleOrAway").Checked = false;
             SetRosterStatus("me@contoso.com", "BUSY");
             Assert.True(WaitFor(() => RosterStatus("me@contoso.com") == "ONLINE"));
+
+            // A connection state is taken, not written back to the client, which refuses it.
+            SetRosterStatus("me@contoso.com", "LOCAL_CONNECTING_TO_SERVER");
+            Assert.True(WaitFor(() => RosterStatus("me@contoso.com") == "ONLINE"));
         }
 
         [Fact]
@@ -218,10 +222,13 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor.Tests
         [Fact]
         public void Recording_CreditsElapsedTimeToStatusHeld_AndLocksList()
         {
-            Row("bob@contoso.com").Away = TimeSpan.FromHours(5);
+            // A change before recording still reaches the row, so the time goes to the new status.
+            SetRosterStatus("bob@contoso.com", "IDLE");
+            Assert.True(WaitFor(() => Rows[2].SubItems[1].Text == "IDLE"));
+            Row("bob@contoso.com").Idle = TimeSpan.FromHours(5);
             var record = Control<Button>("btnRecord");
             record.PerformClick();
-            Assert.Equal(TimeSpan.Zero, Row("bob@contoso.com").Away);
+            Assert.Equal(TimeSpan.Zero, Row("bob@contoso.com").Idle);
             Assert.Equal(60 * 1000, Control<Timer>("tmrMonitor").Interval);
             Assert.False(Control<Button>("btnReset").Enabled || Control<Button>("btnExport").Enabled || Control<ToolStripMenuItem>("addUserToolStripMenuItem").Enabled);
 
@@ -230,9 +237,9 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor.Tests
             SetRosterStatus("bob@contoso.com", "BUSY");
             Assert.True(WaitFor(() => Rows[2].SubItems[1].Text == "BUSY"));
             bob = Row("bob@contoso.com");
-            Assert.InRange(bob.Away, TimeSpan.FromHours(1), TimeSpan.FromHours(1.01));
+            Assert.InRange(bob.Idle, TimeSpan.FromHours(1), TimeSpan.FromHours(1.01));
             Assert.Equal(TimeSpan.Zero, bob.Busy);
-            Assert.StartsWith("00:01:00:", Rows[2].SubItems[5].Text);
+            Assert.StartsWith("00:01:00:", Rows[2].SubItems[4].Text);
 
             Row("alice@contoso.com").LastUpdated = DateTime.Now.AddHours(-2);
             Call(_form, "tmrMonitor_Tick", null, EventArgs.Empty);
@@ -242,6 +249,13 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor.Tests
             Assert.False(Control<Timer>("tmrMonitor").Enabled);
             Assert.True(Control<Button>("btnExport").Enabled);
             Assert.Equal("Start &Recording", record.Text);
+
+            // After Stop, a change moves the row but credits no more time.
+            TimeSpan busy = Row("bob@contoso.com").Busy;
+            Row("bob@contoso.com").LastUpdated = DateTime.Now.AddHours(-1);
+            SetRosterStatus("bob@contoso.com", "AWAY");
+            Assert.True(WaitFor(() => Rows[2].SubItems[1].Text == "AWAY"));
+            Assert.Equal(busy, Row("bob@contoso.com").Busy);
         }
 
         [Fact]

@@ -37,10 +37,11 @@ namespace CommunicatorAPI
     public delegate void DMessengerEvents_OnMyStatusChangeEventHandler([In] int hr, [In] MISTATUS mMyStatus);
 
     /// <summary>
-    /// Only the members used here are declared; DispId values must match the type library or calls
-    /// bind to the wrong property.
+    /// Only the members used here are declared, so calls go through IDispatch by DispId: a vtable
+    /// call past the members left out would land on another member's slot. DispId values must
+    /// match the type library or calls bind to the wrong property.
     /// </summary>
-    [ComImport, Guid("E7479A0F-BB19-44A5-968F-6F41D93EE0BC"), System.Runtime.InteropServices.TypeIdentifier]
+    [ComImport, Guid("E7479A0F-BB19-44A5-968F-6F41D93EE0BC"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), System.Runtime.InteropServices.TypeIdentifier]
     public interface IMessengerContact
     {
         string FriendlyName { [DispId(0x600)] [return: MarshalAs(UnmanagedType.BStr)] get; }

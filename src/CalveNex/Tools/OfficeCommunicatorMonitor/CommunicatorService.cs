@@ -64,8 +64,14 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
         private void OnMyStatusChange(int hr, MISTATUS mMyStatus)
         {
             // The cast assumes CommunicatorStatus uses the same numeric values as MISTATUS.
-            // Setting Status here also writes the value back to MyStatus.
-            Status = (CommunicatorStatus)mMyStatus;
+            // The reported status is taken without writing it back to MyStatus, which refuses
+            // connection states such as LOCAL_CONNECTING_TO_SERVER.
+            if (_status != (CommunicatorStatus)mMyStatus)
+            {
+                _status = (CommunicatorStatus)mMyStatus;
+                if (StatusChanged != null)
+                    StatusChanged(this, EventArgs.Empty);
+            }
         }
 
         private void OnContactStatusChange(Object pMContact, MISTATUS mStatus)
@@ -211,6 +217,11 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
                 // MyServiceId.
                 if (contact == null || contact.Status == CommunicatorAPI.MISTATUS.MISTATUS_UNKNOWN)
                 {
+                    // The unresolved first contact is released before it is replaced.
+                    try
+                    { if (contact != null) Marshal.ReleaseComObject(contact); }
+                    catch { }
+
                     try
                     {
                         contact = (IMessengerContact)_communicator.GetContact(sipUri, _communicator.MyServiceId);
@@ -219,7 +230,10 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
                         // the input ignoring case, the input is treated as not resolved, so
                         // displayName stays null.
                         if (sipUri.ToLower() == contact.FriendlyName.ToLower())
+                        {
+                            Marshal.ReleaseComObject(contact);
                             contact = null;
+                        }
                     }
                     catch { contact = null; }
                 }
@@ -265,6 +279,11 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
 
                 if (contact == null || contact.Status == CommunicatorAPI.MISTATUS.MISTATUS_UNKNOWN)
                 {
+                    // The unresolved first contact is released before it is replaced.
+                    try
+                    { if (contact != null) Marshal.ReleaseComObject(contact); }
+                    catch { }
+
                     try
                     {
                         contact = (IMessengerContact)_communicator.GetContact(primarySMTP, _communicator.MyServiceId);
@@ -272,7 +291,10 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
                         // An echoed name means the address did not resolve, and both outputs stay
                         // null.
                         if (primarySMTP.ToLower() == contact.FriendlyName.ToLower())
+                        {
+                            Marshal.ReleaseComObject(contact);
                             contact = null;
+                        }
                     }
                     catch { contact = null; }
                 }

@@ -1004,7 +1004,7 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
         /// <summary>
         /// Must run on the UI thread, because it changes ListView items; the overload taking a
         /// sender marshals the call here. Every monitored row first has the time since its
-        /// LastUpdated credited to the status it held until now. Only then does the changed contact
+        /// LastUpdated credited to the status it held, if recording. Only then does the changed contact
         /// take its new status. If Status were set first, the elapsed interval would be charged to
         /// the new status instead of the old one.
         /// </summary>
@@ -1018,7 +1018,8 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
                 {
                     var tpCurrentTime = DateTime.Now;
                     var tpDiff = tpCurrentTime - currentcontact.LastUpdated;
-                    UpdateRecordedTime(currentcontact, tpDiff);
+                    if (_Recording == true)
+                        UpdateRecordedTime(currentcontact, tpDiff);
 
                     if (currentcontact.SigninName.Equals(contact.SigninName))
                     {
@@ -1163,12 +1164,12 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
 
         /// <summary>
         /// Handler for the service's contact event. It can arrive off the UI thread, so the call is
-        /// marshalled through lvwMonitor. Events are dropped while not recording or when the
-        /// contact is null. Times therefore only grow between Start and Stop Recording.
+        /// marshalled through lvwMonitor. Events are dropped when the contact is null. Rows always
+        /// take the new status, but times only grow between Start and Stop Recording.
         /// </summary>
         public void ContactChanged(object sender, ContactDetail contact)
         {
-            if (_Recording == true && contact != null)
+            if (contact != null)
             {
                 if (lvwMonitor.InvokeRequired)
                 {
