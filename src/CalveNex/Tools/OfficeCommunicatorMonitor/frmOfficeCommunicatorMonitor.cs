@@ -854,9 +854,7 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
         {
             if (m.Msg == WM_SESSION_CHANGE_MESSAGE)
             {
-                IntPtr sessionId = m.WParam;
-
-                if (sessionId.ToInt32() == WM_SESSION_LOCK_PARAM)
+                if (m.WParam.ToInt32() == WM_SESSION_LOCK_PARAM)
                     this.OnSessionLock();
                 else if (m.WParam.ToInt32() == WM_SESSION_UNLOCK_PARAM)
                     this.OnSessionUnlock();
