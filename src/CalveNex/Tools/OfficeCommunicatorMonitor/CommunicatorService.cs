@@ -187,9 +187,9 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
             {
                 throw comex;
             }
-            catch (Exception sex)
+            catch (Exception ex)
             {
-                throw sex;
+                throw ex;
             }
         }
 
@@ -251,14 +251,14 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
                 catch { contact = null; }
 
             }
-            catch (Exception comex)
+            catch (Exception ex)
             {
                 // The contact is released here as well before rethrowing, so it is released on
                 // both the normal and the error path.
                 if (contact != null)
                     Marshal.ReleaseComObject(contact);
 
-                throw comex;
+                throw ex;
             }
         }
 
@@ -311,12 +311,12 @@ namespace CalveNex.Tools.OfficeCommunicatorMonitor
                 catch { contact = null; }
 
             }
-            catch (Exception comex)
+            catch (Exception ex)
             {
                 if (contact != null)
                     Marshal.ReleaseComObject(contact);
 
-                throw comex;
+                throw ex;
             }
         }
 
