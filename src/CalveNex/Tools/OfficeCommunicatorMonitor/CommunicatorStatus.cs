@@ -1,7 +1,7 @@
 namespace CalveNex.Tools.OfficeCommunicatorMonitor
 {
     /// <summary>
-    /// (External component) Denotes the various states and substates of which the Lync Status.
+    /// Denotes the various states and substates of which the Lync Status.
     /// </summary>
     public enum CommunicatorStatus
     {
